@@ -19,6 +19,7 @@ namespace KGnRltraBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKGnRltraWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKGnRltraWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKGnRltraWCF/AS_GetParams", ReplyAction="http://kactus/IKGnRltraWCF/AS_GetParamsResponse")]
