@@ -11,9 +11,14 @@ namespace KGnRltraBD.Tests {
       g_servidor = servidor;
     }
 
-    private KGnRltra Conectar() {
+    private KGnRltra Nuevo() {
       KGnRltra kactus = new KGnRltra();
       kactus.Set_Appserver(g_servidor.Direccion, "KGnRltraWCF");
+      return kactus;
+    }
+
+    private KGnRltra Conectar() {
+      KGnRltra kactus = Nuevo();
       object datos;
       string error;
       Assert.Equal(0, kactus.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
@@ -42,8 +47,7 @@ namespace KGnRltraBD.Tests {
 
     [Fact]
     public void ProgramLogin_rechazado_o_sin_servidor_devuelve_el_error() {
-      KGnRltra kactus = new KGnRltra();
-      kactus.Set_Appserver(g_servidor.Direccion, "KGnRltraWCF");
+      KGnRltra kactus = Nuevo();
       object datos;
       string error;
       Assert.Equal(1, kactus.ProgramLogin(new object[] { "", "clave" }, out datos, out error));
@@ -143,9 +147,7 @@ namespace KGnRltraBD.Tests {
     public void Fallas_del_servidor_son_COMException_con_su_texto() {
       object owner = null, salida;
       Assert.Equal("No existe el proveedor Ninguno", Assert.Throws<COMException>(() => Conectar().AS_GetParams("Ninguno", ref owner)).Message);
-      KGnRltra kactus = new KGnRltra();
-      kactus.Set_Appserver(g_servidor.Direccion, "KGnRltraWCF");
-      Assert.Equal("La sesion no ha iniciado con ProgramLogin", Assert.Throws<COMException>(() => kactus.Generic(new object[] { 1 }, out salida)).Message);
+      Assert.Equal("La sesion no ha iniciado con ProgramLogin", Assert.Throws<COMException>(() => Nuevo().Generic(new object[] { 1 }, out salida)).Message);
     }
 
     [Fact]
