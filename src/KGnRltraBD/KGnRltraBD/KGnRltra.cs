@@ -14,15 +14,15 @@ namespace KGnRltraBD {
     private object g_data_out;
     private string g_Txterror;
     private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-    private string g_valueA;
-    private string g_valueB;
+    private string g_address;
+    private string g_service;
 
     public KGnRltra() {
 
     }
 
     private void InicializaServer() {
-      Set_Appserver(this.g_valueA, this.g_valueB);
+      Set_Appserver(this.g_address, this.g_service);
       int ret;
 
       ret = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
@@ -31,10 +31,10 @@ namespace KGnRltraBD {
       }
     }
 
-    public void Set_Appserver(string valueA, string valueB) {
-      g_valueA = valueA;
-      g_valueB = valueB;
-      com = new KactusDiscovery.ServiceWrapper<IKGnRltraWCF>(valueA, valueB).Channel;
+    public void Set_Appserver(string address, string service) {
+      g_address = address;
+      g_service = service;
+      com = new KactusDiscovery.ServiceWrapper<IKGnRltraWCF>(address, service).Channel;
     }
 
     public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData) {
