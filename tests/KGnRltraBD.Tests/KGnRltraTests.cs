@@ -5,7 +5,7 @@ using Xunit;
 namespace KGnRltraBD.Tests {
   public class KGnRltraTests : IClassFixture<Servidor> {
     private readonly Servidor g_servidor;
-    private readonly string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+    private readonly string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
     public KGnRltraTests(Servidor servidor) {
       g_servidor = servidor;
@@ -159,7 +159,7 @@ namespace KGnRltraBD.Tests {
       string error;
       Assert.Equal(DBNull.Value, aplica.AS_ApplyUpdates("Reconexion", new object[] { new object[] { 1 } }, 0, out errores, ref owner));
       Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
-      Assert.EndsWith(Message, Assert.Throws<COMException>(() => fecha.BuscarFechaServidor()).Message);
+      Assert.EndsWith(MensajeInactividad, Assert.Throws<COMException>(() => fecha.BuscarFechaServidor()).Message);
     }
 
     [Fact]

@@ -13,7 +13,7 @@ namespace KGnRltraBD {
     private object g_data_in;
     private object g_data_out;
     private string g_Txterror;
-    private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+    private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
     private string g_address;
     private string g_service;
 
@@ -149,7 +149,7 @@ namespace KGnRltraBD {
         return com.AS_DataRequest(ProviderName, arreglo);
       }
       catch (TimeoutException ex) {
-        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new COMException(ex.GetType().FullName + ex.Message);
@@ -169,7 +169,7 @@ namespace KGnRltraBD {
         return com.AS_GetProviderNames();
       }      
       catch (TimeoutException ex) {
-        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new COMException(ex.GetType().FullName + ex.Message);
@@ -190,7 +190,7 @@ namespace KGnRltraBD {
         return com.AS_GetParams(ProviderName, ref OwnerData);
       }      
       catch (TimeoutException ex) {
-        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + ex.Message);
@@ -210,7 +210,7 @@ namespace KGnRltraBD {
         return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
       }      
       catch (TimeoutException ex) {
-        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + ex.Message);
@@ -229,7 +229,7 @@ namespace KGnRltraBD {
         throw new System.Runtime.InteropServices.COMException(ex.Message);
       }      
       catch (TimeoutException ex) {
-        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + ex.Message);
@@ -286,10 +286,10 @@ namespace KGnRltraBD {
         throw new System.Runtime.InteropServices.COMException(ex.Message);
       }
       catch (CommunicationException e) {
-        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
       }
       catch (TimeoutException e) {
-        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new COMException(ex.GetType().FullName + ex.Message);
@@ -309,10 +309,10 @@ namespace KGnRltraBD {
       }
       catch (CommunicationException e) {
 
-        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
       }      
       catch (TimeoutException ex) {
-        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message);
@@ -332,10 +332,10 @@ namespace KGnRltraBD {
       }
       catch (CommunicationException e) {
 
-        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
       }      
       catch (TimeoutException ex) {
-        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message);
@@ -357,10 +357,10 @@ namespace KGnRltraBD {
         throw new System.Runtime.InteropServices.COMException(ex.Message);
       }
       catch (CommunicationException e) {
-        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
       }      
       catch (TimeoutException ex) {
-        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message);
@@ -383,10 +383,10 @@ namespace KGnRltraBD {
       }
       catch (CommunicationException e) {
 
-        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
       }      
       catch (TimeoutException ex) {
-        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message);
@@ -406,10 +406,10 @@ namespace KGnRltraBD {
         throw new System.Runtime.InteropServices.COMException(ex.Message);
       }      
       catch (CommunicationException e) {
-        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+        throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
       }      
       catch (TimeoutException ex) {
-        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex) {
         throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message);
