@@ -38,7 +38,7 @@ namespace KGnRltraBD {
     }
 
     public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData) {
-      object resultado, resultado1, resultado2;
+      object resultado;
       try {
         resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
         if (resultado == null) {
@@ -54,22 +54,22 @@ namespace KGnRltraBD {
       }
       catch (CommunicationException ex) {
         InicializaServer();
-        resultado1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-        if (resultado1 == null) {
+        resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+        if (resultado == null) {
           return DBNull.Value;
         }
         else {
-          return resultado1;
+          return resultado;
         }
       }
       catch (TimeoutException e) {
         InicializaServer();
-        resultado2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-        if (resultado2 == null) {
+        resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+        if (resultado == null) {
           return DBNull.Value;
         }
         else {
-          return resultado2;
+          return resultado;
         }
       }
       catch (Exception ex) {
@@ -88,7 +88,7 @@ namespace KGnRltraBD {
 
       object[] ParamsArray;
 
-      if ((Params is object[]) && !(Params is DBNull)) {
+      if (Params is object[]) {
         ParamsArray = (object[])Params;
       }
       else {
@@ -374,9 +374,7 @@ namespace KGnRltraBD {
     public int GenerarRMT(object pDataIN) {
       try {
         object[] p_array = (object[])pDataIN;
-        int ret = com.GenerarRMT(p_array);
-
-        return ret;
+        return com.GenerarRMT(p_array);
       }
       catch (FaultException ex) {
         throw new System.Runtime.InteropServices.COMException(ex.Message);
